@@ -309,9 +309,9 @@ namespace DralaRex.BCom
                 tmpdataStruct.ArticalName =Encoding.Unicode.GetString(data, 24, 56);
                 // The name is cut at its first NUL padding character when that character is past
                 // position 0.
-                if (tmpdataStruct.ArticalName.IndexOf("\0")>0)
+                if (tmpdataStruct.ArticalName.IndexOf('\0')>0)
                 {
-                    tmpdataStruct.ArticalName = tmpdataStruct.ArticalName.Substring(0, tmpdataStruct.ArticalName.IndexOf("\0"));
+                    tmpdataStruct.ArticalName = tmpdataStruct.ArticalName.Substring(0, tmpdataStruct.ArticalName.IndexOf('\0'));
                 }
                 tmpdataStruct.Price = BitConverter.ToInt32(data, 80);
                 tmpdataStruct.SpecialPrice = BitConverter.ToInt32(data, 84);

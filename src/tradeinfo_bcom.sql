@@ -1,0 +1,20 @@
+CREATE TABLE IF NOT EXISTS tradeinfo_bcom (
+    c_flow_no TEXT PRIMARY KEY,
+    c_date_time DATETIME,
+    c_store_no INTEGER,
+    c_scale_no_OnPC INTEGER,
+    c_scale_no_OnScale INTEGER,
+    c_plu_no INTEGER,
+    c_article_name TEXT,
+    c_article_no TEXT,
+    c_weight INTEGER,
+    c_quantity INTEGER,
+    c_plu_type INTEGER,
+    c_unit_price REAL,
+    c_old_price REAL,
+    c_total_price REAL,
+    c_operator_no INTEGER,
+    c_sell_type INTEGER,
+    c_paper_type INTEGER,
+    c_flag INTEGER
+);

@@ -259,14 +259,14 @@ namespace DralaRex.BCom
             //STX
             outdata[0] = sendData.START;
             //總長度 = 要回傳的資料 + Data結構的長度
-            BitConverter.GetBytes((ushort)(dataLength + 15)).CopyTo(outdata, 2);
+            BitConverter.GetBytes((ushort)(dataLength + 15)).CopyTo(outdata, 1);
             //其他
-            BitConverter.GetBytes(sendData.PageNum).CopyTo(outdata, 4);
-            BitConverter.GetBytes(sendData.Pagelength).CopyTo(outdata, 6);
-            outdata[8] = sendData.Cmdrsp;
-            BitConverter.GetBytes(sendData.Command).CopyTo(outdata, 9);
-            BitConverter.GetBytes(sendData.Control).CopyTo(outdata, 11);
-            BitConverter.GetBytes(sendData.Departno).CopyTo(outdata, 13);
+            BitConverter.GetBytes(sendData.PageNum).CopyTo(outdata, 3);
+            BitConverter.GetBytes(sendData.Pagelength).CopyTo(outdata, 5);
+            outdata[7] = sendData.Cmdrsp;
+            BitConverter.GetBytes(sendData.Command).CopyTo(outdata, 8);
+            BitConverter.GetBytes(sendData.Control).CopyTo(outdata, 10);
+            BitConverter.GetBytes(sendData.Departno).CopyTo(outdata, 12);
             outdata[14] = sendData.Deviceno;
 
             return true;

@@ -71,7 +71,7 @@ namespace DralaRex.BCom.Tests
         {
             ScaleHeaderForBCom header = new ScaleHeaderForBCom { START = 2, PageNum = 1, Pagelength = 0x0203, Cmdrsp = 0x41, Command = 0x0405, Control = 0x0607, Departno = 0x0809, Deviceno = 0x0A };
             Assert.True(new ProcessesScaleHeaderForBCom().SendData(header, 5, out byte[] reply));
-            Assert.Equal(Convert.FromHexString("02001400010003024105040706090A"), reply);
+            Assert.Equal(Convert.FromHexString("02140001000302410504070609080A"), reply);
         }
 
         [Fact]

@@ -84,9 +84,9 @@ namespace DralaRex.BCom
 
                 // Prices arrive as scaled integers; 1250 with DecimalPlaces 2 becomes 12.5. The
                 // special price is the unit price and the regular price goes to c_old_price.
-                row.c_unit_price = (double)(scaleData.SpecialPrice / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces));
-                row.c_old_price = (double)(scaleData.Price / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces));
-                row.c_total_price = (double)(scaleData.Amount / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces));
+                row.c_unit_price = scaleData.SpecialPrice / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces);
+                row.c_old_price = scaleData.Price / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces);
+                row.c_total_price = scaleData.Amount / Math.Pow(10, ApplicationSettings.Instance.AppSettings.DecimalPlaces);
                 row.c_operator_no = scaleData.Seller;
                 row.c_sell_type = scaleData.SellType;
                 row.c_paper_type = scaleData.PaperType;
@@ -376,15 +376,15 @@ namespace DralaRex.BCom
              // Paper type 0x01 uses the whole FlowNr as the record number.
              if (tmpdata.PaperType == 0x01)
              {
-                 tmpScaleData.RecNo = (ulong)tmpdata.FlowNr;
+                 tmpScaleData.RecNo = tmpdata.FlowNr;
                  tmpScaleData.SubRecNo = 0;
              }
              else
              {
                   // Otherwise FlowNr is split: 98309 (0x18005) gives RecNo 3 from the bits above
                   // 14 and SubRecNo 5 from the low 9 bits; bits 9 to 14 feed neither part.
-                  tmpScaleData.RecNo = (ulong)(tmpdata.FlowNr >> 15);
-                 tmpScaleData.SubRecNo = (ulong)(tmpdata.FlowNr & (0x1FF));
+                  tmpScaleData.RecNo = tmpdata.FlowNr >> 15;
+                 tmpScaleData.SubRecNo = tmpdata.FlowNr & 0x1FF;
              }
 
              return _sequenceNumberManager.GenerateSequenceNumber(tmpScaleData);

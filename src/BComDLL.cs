@@ -46,9 +46,9 @@ namespace DralaRex.BCom
                 NewFormatDataSet.TradeInfo_bComDataTable tradeInfo = new NewFormatDataSet.TradeInfo_bComDataTable();
                 _dbDataAdapter.Fill(0, 0, tradeInfo);
                 NewFormatDataSet.TradeInfo_bComRow row = tradeInfo.NewTradeInfo_bComRow();
-                DataStruct recvData2 = (DataStruct)recvData;
-                ScaleInfo tmpScaleInfo = recvData2.ScaleInfo;
-                ScaleDataForBCom scaleData = (ScaleDataForBCom)recvData2.ScaleDataStruct;
+                DataStruct receivedData = (DataStruct)recvData;
+                ScaleInfo tmpScaleInfo = receivedData.ScaleInfo;
+                ScaleDataForBCom scaleData = (ScaleDataForBCom)receivedData.ScaleDataStruct;
 
                 row.c_flow_no = sequenceNumber;
                 row.c_date_time = MTUtility.GetDateTime(scaleData.Year, scaleData.Month, scaleData.Day, scaleData.Hour, scaleData.Minute, scaleData.Second);
@@ -366,28 +366,28 @@ namespace DralaRex.BCom
          }
          public override string GenerateSequenceNumber(IScaleDataStruct scaleData, ScaleInfo scaleInfo)
          {
-             SequenceNumberInfo tmpScaleData = new SequenceNumberInfo();
+             SequenceNumberInfo sequenceNumberInfo = new SequenceNumberInfo();
              ScaleDataForBCom tmpdata=(ScaleDataForBCom)scaleData;
 
-             tmpScaleData.ScaleInfo = scaleInfo;
-             tmpScaleData.SellType = tmpdata.SellType;
-             tmpScaleData.DateTime = MTUtility.GetDateTime(tmpdata.Year, tmpdata.Month, tmpdata.Day,
+             sequenceNumberInfo.ScaleInfo = scaleInfo;
+             sequenceNumberInfo.SellType = tmpdata.SellType;
+             sequenceNumberInfo.DateTime = MTUtility.GetDateTime(tmpdata.Year, tmpdata.Month, tmpdata.Day,
                                                     tmpdata.Hour, tmpdata.Minute, tmpdata.Second);
              // Paper type 0x01 uses the whole FlowNr as the record number.
              if (tmpdata.PaperType == 0x01)
              {
-                 tmpScaleData.RecNo = tmpdata.FlowNr;
-                 tmpScaleData.SubRecNo = 0;
+                 sequenceNumberInfo.RecNo = tmpdata.FlowNr;
+                 sequenceNumberInfo.SubRecNo = 0;
              }
              else
              {
                   // Otherwise FlowNr is split: 98309 (0x18005) gives RecNo 3 from the bits above
                   // 14 and SubRecNo 5 from the low 9 bits; bits 9 to 14 feed neither part.
-                  tmpScaleData.RecNo = tmpdata.FlowNr >> 15;
-                 tmpScaleData.SubRecNo = tmpdata.FlowNr & 0x1FF;
+                  sequenceNumberInfo.RecNo = tmpdata.FlowNr >> 15;
+                 sequenceNumberInfo.SubRecNo = tmpdata.FlowNr & 0x1FF;
              }
 
-             return _sequenceNumberManager.GenerateSequenceNumber(tmpScaleData);
+             return _sequenceNumberManager.GenerateSequenceNumber(sequenceNumberInfo);
              
          }
 
